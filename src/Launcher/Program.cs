@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using System.Threading;
+using EasyPosNet2;
+
+namespace Launcher
+{
+    internal class PaymentLauncher
+    {
+        static Pos pos;
+        static void Main(string[] args)
+        {
+            double amount = 0;
+            if (args == null || args.Length != 8)
+            {
+                Console.WriteLine("Usage Error!");
+                Thread.Sleep(100);
+                Environment.Exit(0);
+            }
+
+            try
+            {
+                Pos ps = new Pos();
+                ps.MethodID = 1;
+                ps.PSPID = int.Parse(args[0]);
+                ps.DeviceID = int.Parse(args[1]);
+                ps.Terminal = args[2].Replace("9","");
+                ps.ConType = int.Parse(args[3]); //1 = lan, 2 = com
+                ps.IP = args[4].Replace("9", "");
+                ps.Com = args[5].Replace("9", "");
+                ps.OutputFile = args[7];
+
+                pos = ps;
+
+                amount = double.Parse(args[6]);
+            }
+            catch
+            {
+                Console.WriteLine("Usage Error!");
+                Thread.Sleep(100);
+                Environment.Exit(0);
+            }
+
+            pos.ResultReceived += pos_ResultReceived;
+            pos.PosSend(amount);
+            
+            Console.ReadLine();
+        }
+
+        static void WriteResult(string result)
+        {
+            StreamWriter writer = new StreamWriter(pos.OutputFile);
+            writer.WriteLine(result);
+            writer.Close();
+            Thread.Sleep(100);
+            Environment.Exit(0);
+        }
+
+        static void pos_ResultReceived(string res)
+        {
+            WriteResult(res);
+        }
+    }
+}
