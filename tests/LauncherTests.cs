@@ -99,6 +99,12 @@ namespace Tests
         }
 
         [Fact]
+        public void TimeOutWhenNothingAnswers()
+        {
+            Assert.Equal("Time is out!", Result(Start("1 3 9 1 127.0.0.1 9 1000")));
+        }
+
+        [Fact]
         public void BadInput()
         {
             Assert.Contains("Usage Error!", Start("1 1 9 1 127.0.0.1 9").StandardOutput.ReadToEnd());

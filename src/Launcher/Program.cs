@@ -44,7 +44,7 @@ namespace Launcher
             pos.ResultReceived += pos_ResultReceived;
             pos.PosSend(amount);
             
-            Console.ReadLine();
+            System.Windows.Forms.Application.Run();
         }
 
         static void WriteResult(string result)
