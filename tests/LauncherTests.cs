@@ -9,7 +9,7 @@ namespace Tests
 {
     public class LauncherTests : IDisposable
     {
-        const string SerialPort = "/tmp/ttyPOS";
+        const string SerialPort = "/tmp/ttyPOS9";
         static readonly string ResultFile = Path.Combine(Path.GetTempPath(), "out.txt");
         Process terminal;
 
@@ -50,7 +50,7 @@ namespace Tests
         [Fact]
         public void FanarPurchaseOverLan()
         {
-            Assert.Equal("PURCHASE 1000 OK", Result(Start("1 1 9 1 127.0.0.1 9 1000")));
+            Assert.Equal("PURCHASE 1000 OK", Result(Start("1 1 9 1 127.0.0.9 9 1000")));
         }
 
         [Fact]
@@ -109,8 +109,8 @@ namespace Tests
         {
             Assert.Contains("Usage Error!", Start("1 1 9 1 127.0.0.1 9").StandardOutput.ReadToEnd());
             Assert.Contains("Usage Error!", Start("1 x 9 1 127.0.0.1 9 1000").StandardOutput.ReadToEnd());
-            Assert.Equal("IP is empty!", Result(Start("1 1 9 1 9 9 1000")));
-            Assert.Equal("Com is empty!", Result(Start("1 1 9 2 9 9 1000")));
+            Assert.Equal("IP is empty!", Result(Start("1 1 9 1 \"\" 9 1000")));
+            Assert.Equal("Com is empty!", Result(Start("1 1 9 2 9 \"\" 1000")));
         }
     }
 }

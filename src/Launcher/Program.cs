@@ -24,10 +24,10 @@ namespace Launcher
                 ps.MethodID = 1;
                 ps.PSPID = int.Parse(args[0]);
                 ps.DeviceID = int.Parse(args[1]);
-                ps.Terminal = args[2].Replace("9","");
+                ps.Terminal = args[2];
                 ps.ConType = int.Parse(args[3]); //1 = lan, 2 = com
-                ps.IP = args[4].Replace("9", "");
-                ps.Com = args[5].Replace("9", "");
+                ps.IP = args[4];
+                ps.Com = args[5];
                 ps.OutputFile = args[7];
 
                 pos = ps;
