@@ -18,13 +18,29 @@ namespace Tests
         {
             File.Delete(SerialPort);
             terminal = Process.Start(new ProcessStartInfo("setsid", "bash ../../../../stubs/terminal.sh " + SerialPort) { UseShellExecute = false });
-            while (!File.Exists(SerialPort))
+            while (!File.Exists(SerialPort) || !Listening())
                 Thread.Sleep(100);
+        }
+
+        // Whether the stand-in takes connections on its LAN port.
+        static bool Listening()
+        {
+            try
+            {
+                new TcpClient("127.0.0.1", 8888).Close();
+                return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
         }
 
         public void Dispose()
         {
             Process.Start(new ProcessStartInfo("kill", "-- -" + terminal.Id) { UseShellExecute = false }).WaitForExit();
+            while (Listening())
+                Thread.Sleep(100);
         }
 
         // Starts the Launcher as a point-of-sale program does, with the result file as its last argument,
