@@ -73,7 +73,7 @@ namespace EasyPosNet2
             pcPos.ListenPos(this);
         }
 
-        void SendError(string msg)
+        void SendResult(string msg)
         {
             timeoutTimer.Stop();
             if (ResultReceived != null)
@@ -87,14 +87,14 @@ namespace EasyPosNet2
 
         void timeoutTimer_Tick(object sender, EventArgs e)
         {
-            SendError("Time is out!");
+            SendResult("Time is out!");
         }
 
         public void PosSend(double price)
         {
             if (ConType == 1 && string.IsNullOrEmpty(IP))//lan
             {
-                SendError("IP is empty!");
+                SendResult("IP is empty!");
                 return;
             }
 
@@ -102,13 +102,13 @@ namespace EasyPosNet2
             {
                 if (string.IsNullOrEmpty(Com))
                 {
-                    SendError("Com is empty!");
+                    SendResult("Com is empty!");
                     return;
                 }
 
                 if (SerialPort.GetPortNames().Length == 0)
                 {
-                    SendError("Serial Port not installed!");
+                    SendResult("Serial Port not installed!");
                     return;
                 }
             }
@@ -148,7 +148,7 @@ namespace EasyPosNet2
 
         void posFactory_PosResultReceived(PosResult result)
         {
-            SendError(result.ResponseDescription);
+            SendResult(result.ResponseDescription);
         }
 
         void posRequestPosInterface(double price)
@@ -166,11 +166,11 @@ namespace EasyPosNet2
 
         public void OnTransactionDone(TransactionResult result)
         {
-            SendError(result.ToString());
+            SendResult(result.ToString());
         }
         public void OnFinish(string message)
         {
-            SendError(message);
+            SendResult(message);
         }
 
         public void OnPosInquiryRequest(string data, string ip)
