@@ -20,17 +20,15 @@ namespace Launcher
 
             try
             {
-                Pos ps = new Pos();
-                ps.MethodID = 1;
-                ps.PSPID = int.Parse(args[0]);
-                ps.DeviceID = int.Parse(args[1]);
-                ps.Terminal = args[2];
-                ps.ConType = int.Parse(args[3]); //1 = lan, 2 = com
-                ps.IP = args[4];
-                ps.Com = args[5];
-                ps.OutputFile = args[7];
-
-                pos = ps;
+                pos = new Pos();
+                pos.MethodID = 1;
+                pos.PSPID = int.Parse(args[0]);
+                pos.DeviceID = int.Parse(args[1]);
+                pos.Terminal = args[2];
+                pos.ConType = int.Parse(args[3]); //1 = lan, 2 = com
+                pos.IP = args[4];
+                pos.Com = args[5];
+                pos.OutputFile = args[7];
 
                 amount = double.Parse(args[6]);
             }
