@@ -49,7 +49,7 @@ namespace EasyPosNet2
         System.Windows.Forms.Timer timeoutTimer;
         public delegate void ResultReceivedHandler(string res);
         public event ResultReceivedHandler ResultReceived;
-        SSP1126.PcPos.BaseClasses.PcPosFactory posFactory;
+        PcPosFactory posFactory;
         PCPos pcPos;
         
         public static PosDevice[] PosDeviceList = new PosDevice[]
